@@ -1,0 +1,7 @@
+namespace Fennelia.MapGenerator.Internal;
+
+enum RegionType
+{
+    Default,
+    Single
+}
