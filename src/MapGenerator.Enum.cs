@@ -20,6 +20,11 @@ public enum Direction : byte
 public enum RegionLocation : byte
 {
     OutInTheOpen,
+    /// <summary>
+    /// A side not labelled yet: the same value as OutInTheOpen, which SetupRegionAreasJob gives
+    /// every side.
+    /// </summary>
+    Undefined = OutInTheOpen,
     NearMapEdge,
     NearRegionEdge,
     NearAreaEdge,
@@ -29,6 +34,9 @@ public enum RegionLocation : byte
 public enum RoadType : byte
 {
     None,
+    Single,
     Path,
-    Road
+    Road,
+    Muddy,
+    Clear
 }

@@ -58,15 +58,6 @@ struct RegionArea
     public NativeCollection8<bool> regionHexDirectionNeighbors;
 }
 
-struct GrowRegionsArea
-{
-    /// <summary>
-    /// A ushort index limits the areas this can address to 65535.
-    /// </summary>
-    public ushort index;
-    public byte score;
-}
-
 /// <summary>
 /// Area indices are ushort, so an edge can only join areas with index 65535 or less.
 /// </summary>

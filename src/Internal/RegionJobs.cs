@@ -275,7 +275,7 @@ namespace Fennelia.MapGenerator.Internal
         /// Marks the shared edge on both areas with a road type, a difficulty rolled from the range
         /// and a guard tier. An existing road is only replaced by one of the same or a higher type.
         /// </summary>
-        public static bool TryConnectWithRoads(Translator translator, NativeArray<RegionArea> areas, ushort fromIndex, ushort toIndex, RoadType roadTypeType, int2 connectionDifficulty, GuardTier tier)
+        public static bool TryConnectWithRoads(Translator translator, NativeArray<RegionArea> areas, ushort fromIndex, ushort toIndex, RoadType roadTypeType, int2 connectionDifficulty = default, GuardTier tier = default)
         {
             if (fromIndex == toIndex)
             {

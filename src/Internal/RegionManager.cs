@@ -150,6 +150,7 @@ internal class RegionManager : IDisposable
 		spawnPoints.Clear();
 		edges.Clear();
 		portalSpawnPoints.Clear();
+		connectionInfo.Clear();
 		// Seed 0 means pick one from the clock. Millisecond is 0 to 999, so only 1000 seeds are
 		// possible, 0 among them. 0 again passes straight to Random.
 		seed = ((seed == 0) ? ((uint)(DateTime.Now.Millisecond * 100000)) : seed);

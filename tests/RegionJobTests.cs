@@ -1,0 +1,153 @@
+using System.Linq;
+using Fennelia.Collections;
+using Fennelia.MapGenerator.Internal;
+using Fennelia.MapGenerator.Internal.Jobs;
+using Unity.Mathematics;
+using Xunit;
+
+namespace Fennelia.MapGenerator.Tests;
+
+/// <summary>
+/// The rules of single jobs, run on a region manager or result set up by hand.
+/// </summary>
+public class RegionJobTests
+{
+    [Fact]
+    public void ConnectionsOfAGroupShareTheirRolls()
+    {
+        var connections = new[]
+        {
+            new MapGeneratorLayoutConnection { group = 1, difficulty = new int2(1, 1000), guardChance = 0.5f, spawnChance = 0.5f },
+            new MapGeneratorLayoutConnection { group = 1, difficulty = new int2(1, 1000), guardChance = 0.5f, spawnChance = 0.5f },
+            new MapGeneratorLayoutConnection { group = 2, difficulty = new int2(500, 501) }
+        };
+        using var manager = TestMaps.Manager(new MapGeneratorLayout { connections = connections });
+
+        ConnectRegionsJob.Schedule(manager, true);
+
+        var info = manager.connectionInfo;
+        Assert.Equal((info[0].difficulty, info[0].shouldSpawn, info[0].shouldSpawnGuard), (info[1].difficulty, info[1].shouldSpawn, info[1].shouldSpawnGuard));
+        Assert.Equal(500, info[2].difficulty);
+    }
+
+    [Fact]
+    public void RoadsGiveWayOnlyToTheSameOrAHigherType()
+    {
+        using var manager = TestMaps.Manager(new MapGeneratorLayout());
+        var translator = manager.translator;
+        ushort from = CoordinateUtils.PointToIndex(4, 4, 10);
+        var east = translator.GetNeighbor(new int2(4, 4), 0);
+        ushort to = CoordinateUtils.PointToIndex(east.x, east.y, 10);
+        RoadType? Road() => manager.areas[from].neighbors[0].RoadType;
+
+        Assert.True(ConnectRegionsJob.TryConnectWithRoads(translator, manager.areas, from, to, RoadType.Road));
+        Assert.Equal(RoadType.Road, manager.areas[to].neighbors[3].RoadType);
+        Assert.False(ConnectRegionsJob.TryConnectWithRoads(translator, manager.areas, from, to, RoadType.Path));
+        Assert.Equal(RoadType.Road, Road());
+        Assert.True(ConnectRegionsJob.TryConnectWithRoads(translator, manager.areas, from, to, RoadType.Muddy, new int2(7, 7)));
+        Assert.Equal((RoadType.Muddy, 7), (Road(), manager.areas[from].neighbors[0].connectionDifficulty));
+        Assert.False(ConnectRegionsJob.TryConnectWithRoads(translator, manager.areas, from, CoordinateUtils.PointToIndex(6, 4, 10), RoadType.Road));
+    }
+
+    [Fact]
+    public void CleanupRemovesCornersAndKeepsStraightRunsAndDeadEnds()
+    {
+        using var result = new MapGeneratorResult(new int2(10, 10), new int2(10, 10), 1, new RegionRendererColors());
+        void Road(int x, int y) => result.roads[CoordinateUtils.PointToIndex(x, y, 10)] = new Road { type = RoadType.Road };
+        RoadType? At(int x, int y) => result.roads[CoordinateUtils.PointToIndex(x, y, 10)].type;
+        for (int x = 1; x <= 4; x++)
+        {
+            Road(x, 2);
+        }
+        Road(1, 6);
+        Road(2, 6);
+        Road(2, 7);
+
+        CleanupRoadsJob.Schedule(result);
+
+        Assert.All(Enumerable.Range(1, 4), x => Assert.Equal(RoadType.Road, At(x, 2)));
+        Assert.Equal(RoadType.None, At(2, 6));
+        Assert.Equal((RoadType.Road, RoadType.Road), (At(1, 6), At(2, 7)));
+    }
+
+    [Fact]
+    public void SpawnPointsWithinThePlainGuardDistanceAreRemoved()
+    {
+        using var manager = TestMaps.Manager(new MapGeneratorLayout());
+        manager.guards.Add(new RegionGuard());
+        manager.spawnPoints.Add(TestMaps.SpawnPoint(3, 1, 0));
+        manager.spawnPoints.Add(TestMaps.SpawnPoint(4.5f, 1, 0));
+        var settings = new MapGeneratorSettings { removeSpawnPointsToCloseToGuards = { minDistance = 4 } };
+
+        RemoveSpawnPointsToCloseToGuardsJob.Schedule(manager, settings);
+
+        Assert.Equal(new[] { 4.5f }, manager.spawnPoints.Select(x => x.worldPosition.x));
+    }
+
+    [Fact]
+    public void CrowdedSpawnPointsAreThinnedBySquaredDistanceAndNearPlayerCenters()
+    {
+        using var manager = TestMaps.Manager(new MapGeneratorLayout());
+        manager.regions.Add(new Region { id = 1 });
+        manager.regions.Add(new Region { id = 2, player = 1, isStartingRegion = true });
+        foreach (var point in new[] { TestMaps.SpawnPoint(0, 1, 10), TestMaps.SpawnPoint(3, 1, 10), TestMaps.SpawnPoint(10, 1, 11), TestMaps.SpawnPoint(11.5f, 1, 11), TestMaps.SpawnPoint(20, 2, 12, 0.5f) })
+        {
+            manager.spawnPoints.Add(point);
+        }
+        var settings = new MapGeneratorSettings { removeCrowdedSpawnPoints = { minDistance = 4, playerRegionCenterMinDistance = 1 } };
+
+        RemoveCrowdedSpawnPointsJob.Schedule(manager, settings);
+
+        var kept = manager.spawnPoints.Select(x => x.worldPosition.x).ToArray();
+        Assert.Equal(3, kept.Length);
+        Assert.Contains(0f, kept);
+        Assert.Contains(3f, kept);
+        Assert.DoesNotContain(20f, kept);
+    }
+
+    [Fact]
+    public void APortalThatFindsNoSpotDropsItsWholeGroup()
+    {
+        var portals = new[] { TestMaps.Portal(1, 1, 2, 1), TestMaps.Portal(2, 2, 1, 1), TestMaps.Portal(3, 1, 4, 2) };
+        using var manager = TestMaps.Manager(new MapGeneratorLayout { portals = portals });
+        manager.regions.Add(new Region { id = 1 });
+        manager.regions.Add(new Region { id = 2 });
+        foreach (var point in new[] { TestMaps.SpawnPoint(0, 1, 10), TestMaps.SpawnPoint(5, 1, 10), TestMaps.SpawnPoint(9, 2, 20, 0.5f) })
+        {
+            var open = point;
+            open.regionLocation = RegionLocation.OutInTheOpen;
+            manager.spawnPoints.Add(open);
+        }
+
+        CreatePortalSpawnPointsJob.Schedule(manager);
+
+        Assert.Equal(new[] { 3 }, manager.portalSpawnPoints.Select(x => x.id));
+    }
+
+    [Fact]
+    public void RoadsFromMuddyUpClearNearARegionOrigin()
+    {
+        using var manager = TestMaps.Manager(new MapGeneratorLayout());
+        manager.regions.Add(new Region { id = 1, clearRoadsDistance = 0.5f });
+        void Area(int index, float distance, params RoadType[] roads)
+        {
+            var area = manager.areas[index];
+            area.region = 1;
+            area.distanceFromRegionOrigin = distance;
+            for (int i = 0; i < roads.Length; i++)
+            {
+                var neighbor = area.neighbors[i];
+                neighbor.RoadType = roads[i];
+                area.neighbors[i] = neighbor;
+            }
+            manager.areas[index] = area;
+        }
+        Area(11, 0.3f, RoadType.Muddy, RoadType.Road);
+        Area(12, 0.8f, RoadType.Muddy);
+
+        ClearRoadsJob.Schedule(manager);
+
+        Assert.Equal((RoadType.Clear, RoadType.Road), (manager.areas[11].neighbors[0].RoadType, manager.areas[11].neighbors[1].RoadType));
+        Assert.Equal(RoadType.Muddy, manager.areas[12].neighbors[0].RoadType);
+    }
+}
