@@ -80,6 +80,7 @@ withChild.children = children;
 
 var layout = new MapGeneratorLayout
 {
+    randomizePlayerPositions = true,
     nodes = new[]
     {
         Node(1, 0.2f, 0.2f, largeFill, player: 1, largeCenterArea: true),

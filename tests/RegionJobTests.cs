@@ -106,7 +106,7 @@ public class RegionJobTests
     }
 
     [Fact]
-    public void APortalThatFindsNoSpotDropsItsWholeGroup()
+    public void PortalsTakeAnOpenSpotOrDropTheirWholeGroup()
     {
         var portals = new[] { TestMaps.Portal(1, 1, 2, 1), TestMaps.Portal(2, 2, 1, 1), TestMaps.Portal(3, 1, 4, 2) };
         using var manager = TestMaps.Manager(new MapGeneratorLayout { portals = portals });
@@ -116,12 +116,35 @@ public class RegionJobTests
         {
             var open = point;
             open.regionLocation = RegionLocation.OutInTheOpen;
+            open.difficultyModifier = 2;
             manager.spawnPoints.Add(open);
         }
 
         CreatePortalSpawnPointsJob.Schedule(manager);
 
         Assert.Equal(new[] { 3 }, manager.portalSpawnPoints.Select(x => x.id));
+        Assert.Equal(2, manager.portalSpawnPoints[0].difficultyModifier);
+    }
+
+    [Fact]
+    public void AChildIsBornBesideItsParentWithItsLayoutValues()
+    {
+        var parent = TestMaps.Node(1, 0.5f, 0.5f);
+        parent.children.AddLast(new MapGeneratorLayoutNodeChild
+        {
+            id = 2, fill = new float2(0.03f, 0.05f), road = (int)RoadType.Path, spawnChance = 1, clearRoads = 0.5f
+        });
+        using var manager = TestMaps.Manager(new MapGeneratorLayout { nodes = new[] { parent } });
+        CreateRegionCentersJob.Schedule(manager);
+
+        GrowRegionsJob.Schedule(manager, TestMaps.Settings);
+
+        Assert.True(ConnectRegionsJob.TryGetRegion(manager.regions, 2, out var child, out _));
+        Assert.True(child.isChild);
+        Assert.Equal(0.5f, child.clearRoadsDistance);
+        var origin = CoordinateUtils.IndexToPoint(child.origin, 10).ToInt2();
+        var neighbors = Enumerable.Range(0, 6).Select(i => manager.translator.GetNeighbor(origin, i));
+        Assert.Contains(neighbors, x => manager.areas[CoordinateUtils.PointToIndex(x.x, x.y, 10)].region == 1);
     }
 
     [Fact]

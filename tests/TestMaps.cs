@@ -68,6 +68,7 @@ internal static class TestMaps
         excluded.gameMode = new NativeCollection8<int>(new[] { 3 });
         return new MapGeneratorLayout
         {
+            randomizePlayerPositions = true,
             nodes = new[] { Node(1, 0.2f, 0.2f, 1, true), Node(2, 0.8f, 0.8f, 2, true), Node(3, 0.8f, 0.2f), parent, Node(5, 0.5f, 0.5f, large: true), excluded },
             connections = new[]
             {

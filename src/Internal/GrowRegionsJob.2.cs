@@ -596,6 +596,7 @@ internal struct GrowRegionsJob : IJob {
             group = childNode.group,
             type = RegionManager.GetRegionType(childNode),
             largeCenterArea = childNode.largeCenterArea,
+            clearRoadsDistance = childNode.clearRoads,
             difficultyModifier = childNode.difficultyModifier,
             isChild = true,
         };

@@ -870,6 +870,7 @@ namespace Fennelia.MapGenerator.Internal
                 region = spawnPoint.region,
                 seed = spawnPoint.seed,
                 area = spawnPoint.area,
+                difficultyModifier = spawnPoint.difficultyModifier,
 
                 group = info.group,
                 difficulty = info.difficulty,
