@@ -208,7 +208,6 @@ namespace UnityEngine
     public class GameObject : Object
     {
         private static readonly List<GameObject> _live = new();
-        private readonly List<Component> _components = new();
 
         public Transform transform { get; }
 
@@ -224,9 +223,7 @@ namespace UnityEngine
 
         public T AddComponent<T>() where T : Component, new()
         {
-            var component = new T { gameObject = this };
-            _components.Add(component);
-            return component;
+            return new T { gameObject = this };
         }
 
         public static GameObject Find(string name)
