@@ -155,6 +155,7 @@ namespace Fennelia.MapGenerator {
 			Object.Destroy(_canvas.gameObject);
 			_canvas = null;
 			_renderTexture.Release();
+			Object.Destroy(_renderTexture);
 			_renderTexture = null;
 			_camera = null;
 		}

@@ -34,7 +34,7 @@ namespace Fennelia.MapGenerator {
 			translator = new Translator {
 				size = wantedSize,
 				type = TranslatorType.FlatTopped,
-				random = new Unity.Mathematics.Random(seed)
+				random = new Unity.Mathematics.Random(seed == 0 ? 1u : seed)
 			};
 			tileRegions = new NativeArray<int>(count, Allocator.Persistent);
 			origins = new NativeList<Origin>(Allocator.Persistent);
@@ -65,7 +65,7 @@ namespace Fennelia.MapGenerator {
 				// Casting to ushort wraps once the start passes 65535, so this relies on maps of
 				// at most 65536 tiles.
 				var indexStart = (ushort)(divider * i);
-				var indexEnd = (ushort)min(divider * (i + 1), tileRegions.Length);
+				var indexEnd = min(divider * (i + 1), tileRegions.Length);
 
 				var job = new ResultRenderer {
 					translator = translator,
@@ -116,7 +116,8 @@ namespace Fennelia.MapGenerator {
 				roads[i] = default;
 			}
 
-			translator.random = new Unity.Mathematics.Random(seed);
+			// Random takes no seed of 0.
+			translator.random = new Unity.Mathematics.Random(seed == 0 ? 1u : seed);
 		}
 
 		public int2 size => translator.size;

@@ -151,9 +151,9 @@ namespace Fennelia.MapGenerator {
 				return null;
 			}
 
-			// From step 18 on the tile result is rendered; before that the region manager draws
-			// its own mesh.
-			if(_currentStep >= 18) {
+			// From step 21 on, once the copy steps fill it, the tile result is rendered; before that
+			// the region manager draws its own mesh.
+			if(_currentStep >= 21) {
 				return Result.Render();
 			}
 

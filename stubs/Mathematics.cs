@@ -87,6 +87,7 @@ namespace Unity.Mathematics
         public static bool all(bool2 b) => b.x && b.y;
         public static int abs(int x) => Math.Abs(x);
         public static int min(int a, int b) => a < b ? a : b;
+        public static float max(float a, float b) => a > b ? a : b;
         public static int clamp(int x, int a, int b) => Math.Max(a, Math.Min(b, x));
         public static float clamp(float x, float a, float b) => MathF.Max(a, MathF.Min(b, x));
         public static float floor(float x) => MathF.Floor(x);

@@ -56,7 +56,7 @@ public class GeneratorTests
             generator.GenerateStep();
             // Step 30 starts over, so it reports the reset counter.
             Assert.Equal(step < 30 ? step / 30f : 0, progress[^1].progress);
-            Assert.Equal(step is >= 18 and < 30 ? 5 : 1, generator.GetCurrentMeshes().Count());
+            Assert.Equal(step is >= 21 and < 30 ? 5 : 1, generator.GetCurrentMeshes().Count());
         }
 
         Assert.Equal("Create regions centers", progress[0].message);

@@ -1,4 +1,6 @@
+using System;
 using System.Linq;
+using System.Threading.Tasks;
 using Fennelia.Collections;
 using Fennelia.MapGenerator.Internal;
 using Fennelia.MapGenerator.Internal.Jobs;
@@ -12,6 +14,30 @@ namespace Fennelia.MapGenerator.Tests;
 /// </summary>
 public class RegionJobTests
 {
+    /// <summary>
+    /// Gives the area at x, y of a 10 by 10 manager to a region, as the jobs before would.
+    /// </summary>
+    private static ushort Own(RegionManager manager, int x, int y, int region)
+    {
+        ushort index = CoordinateUtils.PointToIndex(x, y, 10);
+        var area = manager.areas[index];
+        area.region = region;
+        manager.areas[index] = area;
+        return index;
+    }
+
+    private static void AddRegion(RegionManager manager, int id, int x, int y, byte wanted = 0, byte player = 0)
+    {
+        ushort origin = Own(manager, x, y, id);
+        var region = new Region
+        {
+            id = id, origin = origin, worldOrigin = manager.areas[origin].worldPosition, wantedAreaCount = wanted,
+            player = player, isStartingRegion = player > 0, group = id
+        };
+        region.areas.AddLast(origin);
+        manager.regions.Add(region);
+    }
+
     [Fact]
     public void ConnectionsOfAGroupShareTheirRolls()
     {
@@ -19,7 +45,9 @@ public class RegionJobTests
         {
             new MapGeneratorLayoutConnection { group = 1, difficulty = new int2(1, 1000), guardChance = 0.5f, spawnChance = 0.5f },
             new MapGeneratorLayoutConnection { group = 1, difficulty = new int2(1, 1000), guardChance = 0.5f, spawnChance = 0.5f },
-            new MapGeneratorLayoutConnection { group = 2, difficulty = new int2(500, 501) }
+            new MapGeneratorLayoutConnection { group = 2, difficulty = new int2(500, 501) },
+            new MapGeneratorLayoutConnection { group = 0, difficulty = new int2(10, 11) },
+            new MapGeneratorLayoutConnection { group = 0, difficulty = new int2(500, 501) }
         };
         using var manager = TestMaps.Manager(new MapGeneratorLayout { connections = connections });
 
@@ -28,6 +56,46 @@ public class RegionJobTests
         var info = manager.connectionInfo;
         Assert.Equal((info[0].difficulty, info[0].shouldSpawn, info[0].shouldSpawnGuard), (info[1].difficulty, info[1].shouldSpawn, info[1].shouldSpawnGuard));
         Assert.Equal(500, info[2].difficulty);
+        // Group 0 is no group: each of its connections keeps its own rolls.
+        Assert.Equal((10, 500), (info[3].difficulty, info[4].difficulty));
+    }
+
+    [Fact]
+    public void NodesNeverTakeAnAreaAnotherRegionOwns()
+    {
+        MapGeneratorLayoutNode AtCenter(int id)
+        {
+            var node = TestMaps.Node(id, 0.5f, 0.5f);
+            node.minPoint = node.maxPoint = new float2(0.5f, 0.5f);
+            return node;
+        }
+        using var manager = TestMaps.Manager(new MapGeneratorLayout { nodes = new[] { AtCenter(1), AtCenter(2) } });
+
+        CreateRegionCentersJob.Schedule(manager);
+
+        Assert.Equal(2, manager.regions.Length);
+        Assert.All(manager.regions, x => Assert.Equal(x.id, manager.areas[x.origin].region));
+    }
+
+    [Fact]
+    public void NoEdgeIsDrawnAlongAWideConnection()
+    {
+        var connections = new[]
+        {
+            new MapGeneratorLayoutConnection { nodeFrom = 3, nodeTo = 4 },
+            new MapGeneratorLayoutConnection { nodeFrom = 1, nodeTo = 2, wide = true }
+        };
+        using var manager = TestMaps.Manager(new MapGeneratorLayout { connections = connections });
+        manager.connectionInfo.Add(new ConnectionInfo { shouldSpawn = false });
+        manager.connectionInfo.Add(new ConnectionInfo { shouldSpawn = true });
+        AddRegion(manager, 1, 4, 4);
+        AddRegion(manager, 2, 5, 4);
+        ushort a = manager.regions[0].origin, b = manager.regions[1].origin;
+
+        CreateRegionEdges.Schedule(manager);
+
+        Assert.NotEmpty(manager.edges);
+        Assert.DoesNotContain(manager.edges, x => (x.fromAreaIndex == a && x.toAreaIndex == b) || (x.fromAreaIndex == b && x.toAreaIndex == a));
     }
 
     [Fact]
@@ -68,6 +136,62 @@ public class RegionJobTests
         Assert.All(Enumerable.Range(1, 4), x => Assert.Equal(RoadType.Road, At(x, 2)));
         Assert.Equal(RoadType.None, At(2, 6));
         Assert.Equal((RoadType.Road, RoadType.Road), (At(1, 6), At(2, 7)));
+
+        // 65536 tiles, as many as ushort indices reach.
+        using var large = new MapGeneratorResult(new int2(256, 256), new int2(256, 256), 1, new RegionRendererColors());
+        Assert.True(Task.Run(() => CleanupRoadsJob.Schedule(large)).Wait(TimeSpan.FromSeconds(30)));
+    }
+
+    [Fact]
+    public void RoadTilesKeepWithinHalfATileOfTheStraightLine()
+    {
+        using var manager = TestMaps.Manager(new MapGeneratorLayout());
+        using var result = new MapGeneratorResult(new int2(70, 70), new int2(70, 70), 1, new RegionRendererColors());
+        var converter = new CoordinateConverter(manager.translator, result.translator);
+        int2 At(int index) => converter.Convert(manager.areas[index].worldPosition);
+        int2 Delta(int index, int side) => At(manager.areas[index].neighbors[side].areaIndex) - At(index);
+        // A link 7 tiles across and 1 along, where a line that steps wrong leaves the nearest tiles.
+        var inner = Enumerable.Range(0, 100).Where(i => i % 10 is > 1 and < 8 && i / 10 is > 1 and < 8);
+        var (from, side) = inner.SelectMany(i => Enumerable.Range(0, 6).Select(j => (i, j)))
+            .First(x => Math.Abs(Delta(x.i, x.j).x) == 7 && Math.Abs(Delta(x.i, x.j).y) == 1);
+        var area = manager.areas[from];
+        var neighbor = area.neighbors[side];
+        neighbor.RoadType = RoadType.Road;
+        area.neighbors[side] = neighbor;
+        manager.areas[from] = area;
+
+        CreateRoadsJob.Schedule(manager, result);
+
+        int2 start = At(from), d = Delta(from, side);
+        var tiles = Enumerable.Range(0, 4900).Where(x => result.roads[x].type.HasValue).Select(x => CoordinateUtils.IndexToPoint(x, 70).ToInt2()).ToArray();
+        Assert.Equal(8, tiles.Length);
+        Assert.All(tiles, x => Assert.True(2 * Math.Abs((x.x - start.x) * d.y - (x.y - start.y) * d.x) <= 7, $"{x} off the line from {start} by {d}"));
+    }
+
+    [Fact]
+    public void EachHalfOfARoadGetsItsOwnSpawnPoints()
+    {
+        using var manager = TestMaps.Manager(new MapGeneratorLayout());
+        AddRegion(manager, 1, 4, 4);
+        ushort from = manager.regions[0].origin, to = Own(manager, 5, 4, 1);
+        ConnectRegionsJob.TryConnectWithRoads(manager.translator, manager.areas, from, to, RoadType.Road);
+
+        CreateSpawnPointsOnRoadsJob.Schedule(manager, TestMaps.Settings);
+
+        var points = manager.spawnPoints.Select(x => x.worldPosition).ToArray();
+        Assert.NotEmpty(points);
+        Assert.All(points, x => Assert.Single(points, y => math.distance(x, y) < 0.01f));
+    }
+
+    [Fact]
+    public void AnOriginOnlyRegionKeepsDistanceZero()
+    {
+        using var manager = TestMaps.Manager(new MapGeneratorLayout());
+        AddRegion(manager, 1, 4, 4);
+
+        NormalizeAreaDistanceFromOrigin.Schedule(manager);
+
+        Assert.Equal(0, manager.areas[manager.regions[0].origin].distanceFromRegionOrigin);
     }
 
     [Fact]
@@ -145,6 +269,44 @@ public class RegionJobTests
         var origin = CoordinateUtils.IndexToPoint(child.origin, 10).ToInt2();
         var neighbors = Enumerable.Range(0, 6).Select(i => manager.translator.GetNeighbor(origin, i));
         Assert.Contains(neighbors, x => manager.areas[CoordinateUtils.PointToIndex(x.x, x.y, 10)].region == 1);
+    }
+
+    [Fact]
+    public void AChildBornLateStillGrowsToItsSize()
+    {
+        var parent = TestMaps.Node(1, 0.5f, 0.5f);
+        parent.fill = new float2(0.1f, 0.1f);
+        parent.children.AddLast(new MapGeneratorLayoutNodeChild
+        {
+            id = 2, fill = new float2(0.2f, 0.2f), spawnChance = 1, parentGrowthBeforeBirth = new float2(1, 1)
+        });
+        using var manager = TestMaps.Manager(new MapGeneratorLayout { nodes = new[] { parent } });
+        CreateRegionCentersJob.Schedule(manager);
+
+        GrowRegionsJob.Schedule(manager, TestMaps.Settings);
+
+        Assert.True(ConnectRegionsJob.TryGetRegion(manager.regions, 2, out var child, out _));
+        Assert.Equal(20, child.areas.count);
+    }
+
+    [Fact]
+    public void OtherRegionsWaitUntilEveryPlayerRegionIsDone()
+    {
+        using var manager = TestMaps.Manager(new MapGeneratorLayout());
+        for (int i = 0; i < 100; i++)
+        {
+            // A wall everywhere but a pocket of 24 areas and one area beside player 1.
+            bool pocket = i % 10 is >= 2 and <= 7 && i / 10 is >= 3 and <= 6;
+            Own(manager, i % 10, i / 10, pocket || i == 13 ? 0 : 99);
+        }
+        AddRegion(manager, 1, 2, 1, 0, 1);
+        AddRegion(manager, 2, 2, 4, 20, 2);
+        AddRegion(manager, 3, 7, 5, 20);
+        var settings = new MapGeneratorSettings { growRegions = { waitForPlayerRegionsToGrowFirst = true } };
+
+        GrowRegionsJob.Schedule(manager, settings);
+
+        Assert.Equal(20, manager.regions[1].areas.count);
     }
 
     [Fact]

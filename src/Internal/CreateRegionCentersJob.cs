@@ -265,11 +265,13 @@ namespace Fennelia.MapGenerator.Internal
         }
 
         /// <summary>
-        /// A normal region on an unowned area is accepted without the spacing check. In every other
-        /// case, the point must be at least 2 grid units from every large region origin.
+        /// An area that a region owns is never accepted. A normal region on an unowned area is
+        /// accepted without the spacing check; a large one must be at least 2 grid units from every
+        /// large region origin.
         /// </summary>
         private bool IsMinDistanceFromLargeArea(int2 point, ushort index, bool largeArea)
         {
+            if (areas[index].region != 0) return false;
             if (!largeArea && areas[index].region == 0) return true;
             
             foreach (Region region in largeRegions)

@@ -97,14 +97,14 @@ namespace Fennelia.MapGenerator.Internal
         }
 
         /// <summary>
-        /// connectionInfo is indexed in parallel with connections. The scan stops with false at the
-        /// first entry whose shouldSpawn is false.
+        /// connectionInfo is indexed in parallel with connections. Entries whose shouldSpawn is false
+        /// are passed over.
         /// </summary>
         private bool IsWideConnection(int regionIndex, int neighborRegionIndex)
         {
             for (int i = 0; i < connections.Length; i++)
             {
-                if (!connectionInfo[i].shouldSpawn) return false;
+                if (!connectionInfo[i].shouldSpawn) continue;
                 MapGeneratorLayoutConnection connection = connections[i];
                 if ((connection.nodeFrom == regionIndex && connection.nodeTo == neighborRegionIndex) ||
                     (connection.nodeFrom == neighborRegionIndex && connection.nodeTo == regionIndex)) return connection.wide;

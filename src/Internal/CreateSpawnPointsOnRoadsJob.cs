@@ -67,13 +67,13 @@ namespace Fennelia.MapGenerator.Internal
         {
             // A missing road type or a type below Single produces no points.
             if (!roadType.HasValue || roadType < RoadType.Single) return;
-            // With a distance of 10 and a resolution of 3, the span is 3. Points go at 0, 1/3 and
-            // 2/3 of the way, and the end point is excluded. A span of 0 produces no points.
+            // With a distance of 10 and a resolution of 3, the span is 3. Points go at 0 and 1/3 of
+            // the way, the half on this area's side. A span of 0 produces no points.
             int areaSpan = (int) math.round(math.distance(fromArea.worldPosition, toArea.worldPosition) / settings.resolution);
             if (!ConnectRegionsJob.TryGetRegion(regions, fromArea.region, out Region region, out int _)) return;
-            // Each side of a road is visited from both of its areas, so both halves of a road get
-            // points.
-            for (float f = 0; f < areaSpan; f++)
+            // Each side of a road is visited from both of its areas, so each visit covers its own
+            // half of the road.
+            for (float f = 0; f < areaSpan / 2f; f++)
             {
                 float progress = f / areaSpan;
                 float3 point = math.lerp(fromArea.worldPosition, toArea.worldPosition, progress);

@@ -27,6 +27,7 @@ internal struct GrowRegionsJob : IJob {
     private GrowRegionsSettings settings;
     private NativeCollection8<int> gameMode;
     private NativeList<ushort> prospectLargePoints;
+    private NativeList<int> playerRegionsDoneGrowing;
 
     private int numPlayerRegionsNotDoneGrowing;
     private int _maxGrowth;
@@ -43,6 +44,7 @@ internal struct GrowRegionsJob : IJob {
         NativeArray<int2> pointsInLine = new(128, Allocator.Persistent);
         NativeList<GroupGrowthInfo> growthInfo = new(Allocator.Persistent);
         NativeList<ushort> growLargeChildAreas = new(Allocator.Persistent);
+        NativeList<int> playerRegionsDoneGrowing = new(Allocator.Persistent);
 
         var childNodeInfo = CreateChildInfo(regionManager);
 
@@ -58,6 +60,7 @@ internal struct GrowRegionsJob : IJob {
             pointsInLine = pointsInLine,
             growthInfo = growthInfo,
             prospectLargePoints = growLargeChildAreas,
+            playerRegionsDoneGrowing = playerRegionsDoneGrowing,
             settings = settings.growRegions,
             gameMode = regionManager.gameMode,
         };
@@ -68,6 +71,7 @@ internal struct GrowRegionsJob : IJob {
         childNodeInfo.Dispose();
         growthInfo.Dispose();
         growLargeChildAreas.Dispose();
+        playerRegionsDoneGrowing.Dispose();
 
         return "Grow regions";
     }
@@ -188,6 +192,8 @@ internal struct GrowRegionsJob : IJob {
             // group.
             if(growAreas.Length == 0) {
                 SetCanGrowMore(region.group, false);
+                // A player region not counted here is never counted off either.
+                playerRegionsDoneGrowing.Add(region.id);
             }
             else {
                 if(region.belongsToPlayer) {
@@ -260,11 +266,11 @@ internal struct GrowRegionsJob : IJob {
         // Region births occur *before* the region has grown to the given progress
         CheckIfRegionHasChildrenToBirth(region, growthProgress);
 
-        // A finished player region decrements the counter every time it is visited in later
-        // passes, so the counter can drop below zero.
+        // A player region is counted off once, the first time it is seen finished.
         if(!canGrowMore || region.areas.count >= region.wantedAreaCount) {
             // Finished growing
-            if(region.belongsToPlayer) {
+            if(region.belongsToPlayer && !playerRegionsDoneGrowing.Contains(region.id)) {
+                playerRegionsDoneGrowing.Add(region.id);
                 numPlayerRegionsNotDoneGrowing--;
             }
 
@@ -320,7 +326,8 @@ internal struct GrowRegionsJob : IJob {
 
         if(!GetCanGrowMore(region.group)) {
             // Done growing
-            if(region.belongsToPlayer) {
+            if(region.belongsToPlayer && !playerRegionsDoneGrowing.Contains(region.id)) {
+                playerRegionsDoneGrowing.Add(region.id);
                 numPlayerRegionsNotDoneGrowing--;
             }
         }
@@ -615,7 +622,7 @@ internal struct GrowRegionsJob : IJob {
                 areasForRegion.AddLast(neighbor.areaIndex);
                 var neighborArea = areas[neighbor.areaIndex];
                 neighborArea.region = childRegion.id;
-                neighborArea.distanceFromRegionOrigin = RegionJobUtils.GetAreaDistanceFromRegion(indexArea, region);
+                neighborArea.distanceFromRegionOrigin = RegionJobUtils.GetAreaDistanceFromRegion(neighborArea, childRegion);
                 areas[neighbor.areaIndex] = neighborArea;
                 childRegion.areas.AddLast(neighbor.areaIndex);
             }
@@ -629,9 +636,7 @@ internal struct GrowRegionsJob : IJob {
             childNode.road,
             childInfo.guardTier);
 
-        if(_maxGrowth < childRegion.wantedAreaCount) {
-            _maxGrowth = childRegion.wantedAreaCount;
-        }
+        _maxGrowth += childRegion.wantedAreaCount;
 
         if(childRegion.belongsToPlayer) {
             numPlayerRegionsNotDoneGrowing++;

@@ -68,14 +68,14 @@ internal struct NormalizeAreaDistanceFromOrigin : IJob {
     /// <summary>
     /// Cells of an unlisted region, such as unclaimed cells with region 0, divide by this tiny
     /// value, so any positive distance clamps to 1. A region with only its origin cell has a
-    /// maximum of 0.
+    /// maximum of 0 and divides by the same tiny value.
     /// </summary>
     private float GetRegionMaxDistance(int regionId) {
         for(int i = 0; i < regionMaxDistances.Length; i++) {
             RegionMaxDistance data = regionMaxDistances[i];
 
             if(data.regionId == regionId) {
-                return data.maxDistance;
+                return math.max(data.maxDistance, 0.0001f);
             }
         }
 

@@ -82,8 +82,9 @@ namespace Fennelia.MapGenerator.Internal
             {
                 var currentInfo = regionManager.connectionInfo[i];
 
-                // Check if the group has already been processed
-                if (!processedGroups.Contains(currentInfo.group))
+                // Check if the group has already been processed; group 0 is no group and keeps
+                // each entry's own rolls
+                if (currentInfo.group != 0 && !processedGroups.Contains(currentInfo.group))
                 {
                     // Update all infos within the same group
                     for (int j = 0; j < regionManager.connectionInfo.Length; j++)
@@ -99,8 +100,6 @@ namespace Fennelia.MapGenerator.Internal
                         }
                     }
 
-                    // Group 0 is never recorded. Each group-0 entry in turn copies its values onto
-                    // every group-0 entry, so the last one's values are the ones that remain.
                     if (currentInfo.group != 0)
                     {
                         // Mark the group as processed
@@ -604,7 +603,7 @@ namespace Fennelia.MapGenerator.Internal
                 {
                     var neighborPoint = this.translator.GetNeighbor(point, i);
                     var neighborIndex = CoordinateUtils.PointToIndex(neighborPoint.x, neighborPoint.y, this.translator.size.x);
-                    var neighborArea = this.areas[neighborIndex];
+                    var neighborArea = this.translator.IsWithinMap(neighborPoint) ? this.areas[neighborIndex] : default;
                     if (!this.translator.IsWithinMap(neighborPoint) || neighborArea.region == 0)
                     {
                         neighbor.connection = RegionLocation.NearMapEdge;
@@ -923,8 +922,9 @@ namespace Fennelia.MapGenerator.Internal
             {
                 var currentInfo = portalInfo[i];
 
-                // Check if the group has already been processed
-                if (!processedGroups.Contains(currentInfo.group))
+                // Check if the group has already been processed; group 0 is no group and keeps
+                // each entry's own rolls
+                if (currentInfo.group != 0 && !processedGroups.Contains(currentInfo.group))
                 {
                     // Update all infos within the same group
                     for (int j = 0; j < portalInfo.Length; j++)

@@ -65,7 +65,8 @@ internal class RegionManager : IDisposable
 		{
 			type = TranslatorType.Flat,
 			size = new int2(size, size),
-			random = new Unity.Mathematics.Random(seed)
+			// Random takes no seed of 0; Reset picks the real seed before any draw.
+			random = new Unity.Mathematics.Random(seed == 0 ? 1u : seed)
 		};
 		this.gameMode = gameMode;
 		CreateNativeLayoutNodes(pLayout, size);
@@ -152,8 +153,8 @@ internal class RegionManager : IDisposable
 		portalSpawnPoints.Clear();
 		connectionInfo.Clear();
 		// Seed 0 means pick one from the clock. Millisecond is 0 to 999, so only 1000 seeds are
-		// possible, 0 among them. 0 again passes straight to Random.
-		seed = ((seed == 0) ? ((uint)(DateTime.Now.Millisecond * 100000)) : seed);
+		// possible, none of them 0, which Random does not take.
+		seed = ((seed == 0) ? ((uint)((DateTime.Now.Millisecond + 1) * 100000)) : seed);
 		Debug.Log($"Reset using seed: {seed}");
 		translator.random = new Unity.Mathematics.Random(seed);
 	}

@@ -29,14 +29,14 @@ namespace Fennelia.MapGenerator.Internal {
         public NativeList<PortalSpawnPoint> portalSpawnPoints;
 
         public ushort startIndex;
-        public ushort endIndex;
+        public int endIndex;
 
         /// <summary>
-        /// Tile indices are ushort, so a batch covers at most 65535 tiles and endIndex is
-        /// exclusive.
+        /// Tile indices are ushort, so tiles up to index 65535 can be drawn; endIndex is exclusive
+        /// and may be 65536.
         /// </summary>
         public void Execute() {
-            for (ushort i = startIndex; i < endIndex; i++) {
+            for (int i = startIndex; i < endIndex; i++) {
                 DrawTile(i);
             }
 
@@ -81,7 +81,7 @@ namespace Fennelia.MapGenerator.Internal {
             return default(Origin);
         }
 
-        private void DrawTile(ushort index) {
+        private void DrawTile(int index) {
 
             int regionId = tileRegions[index];
             Origin origin = GetOrigin(regionId);

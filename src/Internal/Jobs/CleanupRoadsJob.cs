@@ -31,12 +31,12 @@ namespace Fennelia.MapGenerator.Internal.Jobs {
         public void Execute() {
             // Runs in place in index order, so a tile cleared earlier is already no longer a road
             // when its later neighbours are checked.
-            for (ushort i = 0; i < roads.Length; i++) {
+            for (int i = 0; i < roads.Length; i++) {
                 CleanRoad(i);
             }
         }
 
-        private void CleanRoad(ushort index) {
+        private void CleanRoad(int index) {
 
             Road road = roads[index];
             if (!road.type.HasValue) return;

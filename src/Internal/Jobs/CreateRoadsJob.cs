@@ -77,11 +77,12 @@ namespace Fennelia.MapGenerator.Internal.Jobs {
             int erro = dx + dy;
             Plot(x0, y0, value);
             while (x0 != x1 || y0 != y1) {
-                if (2 * erro > dy) {
+                int erro2 = 2 * erro;
+                if (erro2 >= dy) {
                     erro += dy;
                     x0 += sx;
                 }
-                if (2 * erro < dx) {
+                if (erro2 <= dx) {
                     erro += dx;
                     y0 += sy;
                 }

@@ -33,12 +33,12 @@ namespace Fennelia.MapGenerator.Internal.Jobs {
         }
 
         public void Execute() {
-            for (ushort i = 0; i < resultTileRegions.Length; i++) {
+            for (int i = 0; i < resultTileRegions.Length; i++) {
                 SetTile(i);
             }
         }
 
-        private void SetTile(ushort resultIndex) {
+        private void SetTile(int resultIndex) {
 
             // get the x and y coordinate in the output map
             Unity.Mathematics.int2 resultPoint = CoordinateUtils.IndexToPoint(resultIndex, coordinateConverter.toTranslator.size.x).ToInt2();
