@@ -272,7 +272,7 @@ namespace Fennelia.MapGenerator.Internal
         private bool IsMinDistanceFromLargeArea(int2 point, ushort index, bool largeArea)
         {
             if (areas[index].region != 0) return false;
-            if (!largeArea && areas[index].region == 0) return true;
+            if (!largeArea) return true;
             
             foreach (Region region in largeRegions)
             {
