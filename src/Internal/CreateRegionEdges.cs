@@ -88,7 +88,7 @@ namespace Fennelia.MapGenerator.Internal
                     worldPositionFrom = cornerA,
                     worldPositionTo = cornerB,
                     distanceFromRegionOrigin = (byte)math.distance(math.lerp(cornerA, cornerB, 0.5f), region.worldOrigin),
-                    seed = (ushort)translator.random.NextInt(0, 65535)
+                    seed = (ushort)translator.random.NextInt(0, ushort.MaxValue)
                 });
                 area.edgeCount++;
             }

@@ -58,7 +58,7 @@ namespace Fennelia.MapGenerator.Internal
                             areaLocation = AreaLocation.Corner,
                             region = area.region,
                             distanceFromRegionOrigin = math.distance(worldSpace, region.worldOrigin),
-                            seed = (ushort)translator.random.NextInt(0, 65535),
+                            seed = (ushort)translator.random.NextInt(0, ushort.MaxValue),
                             area = i,
                             difficultyModifier = region.difficultyModifier
                         });

@@ -83,7 +83,7 @@ namespace Fennelia.MapGenerator.Internal
                     areaLocation = AreaLocation.Corner,
                     region = area.region,
                     distanceFromRegionOrigin = math.distance(spawnPoint, region.worldOrigin),
-                    seed = (ushort)translator.random.NextInt(0, 65535),
+                    seed = (ushort)translator.random.NextInt(0, ushort.MaxValue),
                     area = areaIndex,
                     difficultyModifier = region.difficultyModifier
                 });

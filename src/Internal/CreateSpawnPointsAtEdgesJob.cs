@@ -80,7 +80,7 @@ namespace Fennelia.MapGenerator.Internal
                     areaLocation = AreaLocation.Edge,
                     region = area.region,
                     distanceFromRegionOrigin = math.distance(spawnPoint, region.worldOrigin),
-                    seed = (ushort)translator.random.NextInt(0, 65535),
+                    seed = (ushort)translator.random.NextInt(0, ushort.MaxValue),
                     area = areaIndex,
                     difficultyModifier = region.difficultyModifier
                 });

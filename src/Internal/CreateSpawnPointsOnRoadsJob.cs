@@ -84,7 +84,7 @@ namespace Fennelia.MapGenerator.Internal
                     direction = CreateSpawnPointsAtCornersJob.GetDirection(point, fromArea.worldPosition),
                     region = fromArea.region,
                     distanceFromRegionOrigin = math.distance(point, region.worldOrigin), 
-                    seed = (ushort)translator.random.NextInt(0, 65535),
+                    seed = (ushort)translator.random.NextInt(0, ushort.MaxValue),
                     area = fromAreaIndex,
                     difficultyModifier = region.difficultyModifier
                 });

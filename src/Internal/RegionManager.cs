@@ -121,7 +121,7 @@ internal class RegionManager : IDisposable
 	{
 		// The mesh buffer is capped at 65535, the 16-bit index limit. The renderer must fit within
 		// it.
-		NativeMesh nativeMesh = new NativeMesh(65535, Allocator.TempJob, _areaSizeInTiles);
+		NativeMesh nativeMesh = new NativeMesh(ushort.MaxValue, Allocator.TempJob, _areaSizeInTiles);
 		RegionRenderer renderer = new RegionRenderer
 		{
 			translator = translator,

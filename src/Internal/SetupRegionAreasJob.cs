@@ -48,7 +48,7 @@ internal struct SetupRegionAreasJob : IJob
 		area.edgeCount = 0;
 		area.distanceFromRegionOrigin = 0f;
 		// NextInt's upper bound is exclusive, so seeds range from 0 to 65534.
-		area.seed = (ushort)translator.random.NextInt(0, 65535);
+		area.seed = (ushort)translator.random.NextInt(0, ushort.MaxValue);
 		area.worldPosition = translator.PointToWorld((float2)point, 0);
 		for (int i = 0; i < translator.neighborCount; i++)
 		{
