@@ -97,7 +97,7 @@ namespace Fennelia.MapGenerator.Internal
         public static Direction GetDirection(float3 from, float3 to)
         {
             float3 delta = to - from;
-            float angle = math.atan2(to.z - from.z, delta.x) * 180.0f / math.PI;
+            float angle = math.atan2(delta.z, delta.x) * 180.0f / math.PI;
             if (angle is <= 45 and >= -45) return Direction.Right;
             if (angle is >= 135 or <= -135) return Direction.Left;
             if (angle >= 0) return Direction.Up;

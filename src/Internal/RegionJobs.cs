@@ -560,12 +560,6 @@ namespace Fennelia.MapGenerator.Internal
 
         public static string Schedule(RegionManager regionManager)
         {
-            var randomizedNeighbours = new NativeArray<byte>(regionManager.translator.neighborCount, Allocator.TempJob);
-            for (byte i = 0; i < regionManager.translator.neighborCount; i++)
-            {
-                randomizedNeighbours[i] = i;
-            }
-
             var job = new CreateDefaultAreaConnectionsJob
             {
                 areas = regionManager.areas,
@@ -574,8 +568,6 @@ namespace Fennelia.MapGenerator.Internal
 
             var handle = job.Schedule();
             handle.Complete();
-
-            randomizedNeighbours.Dispose();
 
             return "Create default area connections";
         }
@@ -635,12 +627,6 @@ namespace Fennelia.MapGenerator.Internal
 
         public static string Schedule(RegionManager regionManager)
         {
-            var randomizedNeighbours = new NativeArray<byte>(regionManager.translator.neighborCount, Allocator.TempJob);
-            for (byte i = 0; i < regionManager.translator.neighborCount; i++)
-            {
-                randomizedNeighbours[i] = i;
-            }
-
             var job = new CreateGuardsJob
             {
                 areas = regionManager.areas,
@@ -650,8 +636,6 @@ namespace Fennelia.MapGenerator.Internal
 
             var handle = job.Schedule();
             handle.Complete();
-
-            randomizedNeighbours.Dispose();
 
             return "Create region guards";
         }

@@ -88,8 +88,7 @@ internal class RegionManager : IDisposable
 		layoutConnections = new NativeArray<MapGeneratorLayoutConnection>(pLayout.connections.Length, Allocator.Persistent);
 		for (int i = 0; i < pLayout.connections.Length; i++)
 		{
-			MapGeneratorLayoutConnection mapGeneratorLayoutConnection = pLayout.connections[i];
-			layoutConnections[i] = mapGeneratorLayoutConnection;
+			layoutConnections[i] = pLayout.connections[i];
 		}
 	}
 
@@ -98,8 +97,7 @@ internal class RegionManager : IDisposable
 		layoutPortals = new NativeArray<MapGeneratorLayoutPortal>(pLayout.portals.Length, Allocator.Persistent);
 		for (int i = 0; i < pLayout.portals.Length; i++)
 		{
-			MapGeneratorLayoutPortal mapGeneratorLayoutPortal = pLayout.portals[i];
-			layoutPortals[i] = mapGeneratorLayoutPortal;
+			layoutPortals[i] = pLayout.portals[i];
 		}
 	}
 
@@ -133,9 +131,8 @@ internal class RegionManager : IDisposable
 			mesh = nativeMesh,
 			colors = _colors
 		};
-		JobHandle dependsOn = default(JobHandle);
 		// Completed before FillMesh, because the mesh data is read on the main thread.
-		renderer.Schedule(dependsOn).Complete();
+		renderer.Schedule().Complete();
 		nativeMesh.FillMesh(toMesh);
 		nativeMesh.Dispose();
 	}

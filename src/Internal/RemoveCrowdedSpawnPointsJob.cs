@@ -46,8 +46,7 @@ internal struct RemoveCrowdedSpawnPointsJob : IJob
 			selectedSpawnPoints = selectedSpawnPoints,
 			settings = settings.removeCrowdedSpawnPoints
 		};
-		JobHandle dependsOn = default(JobHandle);
-		job.Schedule(dependsOn).Complete();
+		job.Schedule().Complete();
 		tempAreaList.Dispose();
 		selectedSpawnPoints.Dispose();
 		return "Remove crowded spawn points";

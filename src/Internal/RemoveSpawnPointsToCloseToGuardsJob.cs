@@ -29,8 +29,7 @@ internal struct RemoveSpawnPointsToCloseToGuardsJob : IJob
 			spawnPoints = regionManager.spawnPoints,
 			settings = settings.removeSpawnPointsToCloseToGuards
 		};
-		JobHandle dependsOn = default(JobHandle);
-		job.Schedule(dependsOn).Complete();
+		job.Schedule().Complete();
 		return "Remove spawn points too close to guards";
 	}
 

@@ -93,7 +93,7 @@ namespace Fennelia.MapGenerator.Internal {
             // Roads are drawn slightly above the tile so they show over its base colour; only
             // types from Path upward are drawn.
             Road road = roads[index];
-            if (road.type.HasValue && roads[index].type >= RoadType.Path) {
+            if (road.type.HasValue && road.type >= RoadType.Path) {
                 DrawTile(point, colors.roads, 0.14f);
             }
         }

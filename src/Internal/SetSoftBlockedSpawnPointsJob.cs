@@ -30,8 +30,7 @@ internal struct SetSoftBlockedSpawnPointsJob : IJob
 			spawnPoints = regionManager.spawnPoints,
 			tempNeighborIndex = tempNeighborIndex
 		};
-		JobHandle dependsOn = default(JobHandle);
-		job.Schedule(dependsOn).Complete();
+		job.Schedule().Complete();
 		tempNeighborIndex.Dispose();
 		return "Set soft blocked spawn points";
 	}

@@ -25,8 +25,7 @@ internal struct SetupRegionAreasJob : IJob
 			areas = regionManager.areas,
 			translator = regionManager.translator
 		};
-		JobHandle dependsOn = default(JobHandle);
-		job.Schedule(dependsOn).Complete();
+		job.Schedule().Complete();
 		return string.Empty;
 	}
 

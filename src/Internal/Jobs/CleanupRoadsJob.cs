@@ -68,7 +68,7 @@ namespace Fennelia.MapGenerator.Internal.Jobs {
             if (!translator.IsWithinMap(point)) return false;
             ushort index = CoordinateUtils.PointToIndex(point.x, point.y, translator.size.x);
             Road road = roads[index];
-            if (road.type.HasValue && roads[index].type > RoadType.None) return type > 0;
+            if (road.type.HasValue && road.type > RoadType.None) return type > RoadType.None;
             return false;
         }
     }

@@ -45,11 +45,10 @@ namespace Fennelia.MapGenerator.Internal.Jobs {
         private void CopyGuard(ushort index) {
 
             RegionGuard guard = regionGuards[index];
-            Unity.Mathematics.int2 difficulty = guard.difficulty;
             Unity.Mathematics.int2 point = coordinateConverter.Convert(guard.worldPosition);
 
             resultGuards.Add(new Guard() {
-                difficulty = translator.random.NextInt(difficulty.x, difficulty.y),
+                difficulty = translator.random.NextInt(guard.difficulty.x, guard.difficulty.y),
                 guardTier = guard.guardTier,
                 point = point,
                 regionA = regionAreas[guard.areaA].region,

@@ -28,12 +28,10 @@ namespace Fennelia.MapGenerator.Internal.Jobs {
                 resultItemSpawnPoints = result.itemSpawnPoints,
                 resultRoads = result.roads,
             };
-            JobHandle job1 = job.Schedule();
-            job1.Complete();
+            job.Schedule().Complete();
 
             // The list is sorted after copying, so output order does not follow the input order.
-            JobHandle job2 = result.itemSpawnPoints.SortJob().Schedule();
-            job2.Complete();
+            result.itemSpawnPoints.SortJob().Schedule().Complete();
             return "Copy item spawn points";
         }
 
@@ -85,7 +83,7 @@ namespace Fennelia.MapGenerator.Internal.Jobs {
             ushort index = CoordinateUtils.PointToIndex(point.x, point.y, coordinateConverter.toTranslator.size.x);
             Road road = resultRoads[index];
             // Stays put when the tile already holds a road below Path.
-            if (road.type.HasValue && resultRoads[index].type < RoadType.Path) return point;
+            if (road.type.HasValue && road.type < RoadType.Path) return point;
 
             // Takes the first diagonal neighbour, in neighbour order, with a road below Path;
             // neighbours are assumed to lie inside the map because the index is not range checked.
@@ -93,7 +91,7 @@ namespace Fennelia.MapGenerator.Internal.Jobs {
                 int2 neighborPoint = coordinateConverter.toTranslator.GetDiagonalNeighbor(point, neighbor);
                 ushort neighborIndex = CoordinateUtils.PointToIndex(neighborPoint.x, neighborPoint.y, coordinateConverter.toTranslator.size.x);
                 road = resultRoads[neighborIndex];
-                if (road.type.HasValue && resultRoads[neighborIndex].type < RoadType.Path) return neighborPoint;
+                if (road.type.HasValue && road.type < RoadType.Path) return neighborPoint;
             }
 
             return point;

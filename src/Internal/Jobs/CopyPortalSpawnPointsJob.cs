@@ -22,12 +22,10 @@ namespace Fennelia.MapGenerator.Internal.Jobs {
                 spawnPoints = regionManager.portalSpawnPoints,
                 resultPortalSpawnPoints = result.portalSpawnPoints,
             };
-            JobHandle job1 = job.Schedule();
-            job1.Complete();
+            job.Schedule().Complete();
 
             // Sorted after copying, as the item spawn points are.
-            JobHandle job2 = result.portalSpawnPoints.SortJob().Schedule();
-            job2.Complete();
+            result.portalSpawnPoints.SortJob().Schedule().Complete();
             return "Copy portal spawn points";
         }
 
