@@ -45,7 +45,7 @@ namespace Fennelia.MapGenerator.Internal {
 					var neighbor = item.neighbors[j];
 					// Only roads of Muddy or a higher enum value become Clear; missing roads and
 					// lower values stay as they are.
-					if(neighbor.RoadType == null || (byte)neighbor.RoadType.Value < (byte)RoadType.Muddy) {
+					if(neighbor.RoadType == null || neighbor.RoadType.Value < RoadType.Muddy) {
 						continue;
 					}
 

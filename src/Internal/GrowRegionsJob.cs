@@ -668,7 +668,7 @@ internal struct GrowRegionsJob : IJob {
 
                 if(!parent.areas.Contains(neighborIndex)) continue;
 
-                var roadEnum = (RoadType)(byte)road;
+                var roadEnum = (RoadType)road;
 
                 ConnectRegionsJob.TryConnectWithRoads(translator,
                     areas, childAreaIndex, neighborIndex, roadEnum,

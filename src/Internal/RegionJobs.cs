@@ -160,7 +160,7 @@ namespace Fennelia.MapGenerator.Internal
         {
             // RoadType values are compared by order in TryConnectWithRoads, so a higher value
             // takes precedence over a lower one.
-            var type = (RoadType)(byte)road;
+            var type = (RoadType)road;
             if (!TryGetRegion(regions, from, out var regionA, out var regionAIndex))
             {
                 return false;

@@ -156,7 +156,7 @@ internal struct RegionRenderer : IJob
 		{
 			// Neutral colours shift by region id. Ids 8 to 18 map t from 0 to 1, and Color.Lerp
 			// clamps ids outside that range.
-			float t = (float)((int)regionId - 8) / 10f;
+			float t = (regionId - 8) / 10f;
 			return Color.Lerp(colors.neutralStart, colors.neutralEnd, t);
 		}
 		// Players outside 1 to 8 show magenta.
