@@ -36,7 +36,7 @@ namespace Fennelia.MapGenerator.Internal
         /// </summary>
         public static string Schedule(RegionManager regionManager)
         {
-            var _syncedGroups = new NativeList<int>(Allocator.TempJob);
+            var syncedGroups = new NativeList<int>(Allocator.TempJob);
             CreateRegionCentersJob job = new CreateRegionCentersJob
             {
                 regions = regionManager.regions,
@@ -44,14 +44,14 @@ namespace Fennelia.MapGenerator.Internal
                 layout = regionManager.layoutNodes,
                 translator = regionManager.translator,
                 largeRegions = new NativeList<Region>(Allocator.Persistent),
-                syncedGroups = _syncedGroups,
+                syncedGroups = syncedGroups,
                 gameMode = regionManager.gameMode
             };
             JobHandle handle = job.Schedule();
             
             handle.Complete();
             
-            _syncedGroups.Dispose();
+            syncedGroups.Dispose();
             job.largeRegions.Dispose();
             
             return "Create regions centers";

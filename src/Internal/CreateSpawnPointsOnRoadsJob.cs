@@ -24,20 +24,20 @@ namespace Fennelia.MapGenerator.Internal
         
         public static string Schedule(RegionManager regionManager, MapGeneratorSettings settings)
         {
-            NativeArray<int2> _lineResults = new NativeArray<int2>(32, Allocator.TempJob);
+            NativeArray<int2> lineResults = new NativeArray<int2>(32, Allocator.TempJob);
             CreateSpawnPointsOnRoadsJob job = new CreateSpawnPointsOnRoadsJob()
             {
                 regions = regionManager.regions,
                 areas = regionManager.areas,
                 spawnPoints = regionManager.spawnPoints,
                 translator = regionManager.translator,
-                lineResults = _lineResults,
+                lineResults = lineResults,
                 settings = settings.createSpawnPointsOnRoads
             };
             JobHandle handle = job.Schedule();
             
             handle.Complete();
-            _lineResults.Dispose();
+            lineResults.Dispose();
             return "Create spawn points on roads";
         }
 

@@ -68,14 +68,14 @@ internal struct RandomizePlayerPositions : IJob {
     /// advance.
     /// </summary>
     private static void ShuffleList<T>(NativeList<T> list,
-        Unity.Mathematics.Random pRandom)
+        Unity.Mathematics.Random random)
         where T : unmanaged {
 
-        for(int node = 0; node < list.Length; node++) {
-            T swap = list[node];
-            int random = pRandom.NextInt(node, list.Length);
-            list[node] = list[random];
-            list[random] = swap;
+        for(int i = 0; i < list.Length; i++) {
+            T swap = list[i];
+            int index = random.NextInt(i, list.Length);
+            list[i] = list[index];
+            list[index] = swap;
         }
     }
 }

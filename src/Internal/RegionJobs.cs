@@ -274,7 +274,7 @@ namespace Fennelia.MapGenerator.Internal
         /// Marks the shared edge on both areas with a road type, a difficulty rolled from the range
         /// and a guard tier. An existing road is only replaced by one of the same or a higher type.
         /// </summary>
-        public static bool TryConnectWithRoads(Translator translator, NativeArray<RegionArea> areas, ushort fromIndex, ushort toIndex, RoadType roadTypeType, int2 connectionDifficulty = default, GuardTier tier = default)
+        public static bool TryConnectWithRoads(Translator translator, NativeArray<RegionArea> areas, ushort fromIndex, ushort toIndex, RoadType roadType, int2 connectionDifficulty = default, GuardTier tier = default)
         {
             if (fromIndex == toIndex)
             {
@@ -295,9 +295,9 @@ namespace Fennelia.MapGenerator.Internal
 
             var fromArea = areas[fromIndex];
             var fromAreaNeighbor = fromArea.neighbors[fromAreaNeighborIndex];
-            if (fromAreaNeighbor.RoadType == null || fromAreaNeighbor.RoadType <= roadTypeType)
+            if (fromAreaNeighbor.RoadType == null || fromAreaNeighbor.RoadType <= roadType)
             {
-                fromAreaNeighbor.RoadType = roadTypeType;
+                fromAreaNeighbor.RoadType = roadType;
                 fromAreaNeighbor.connectionDifficulty = difficulty;
                 fromAreaNeighbor.guardTier = tier;
                 fromArea.neighbors[fromAreaNeighborIndex] = fromAreaNeighbor;
@@ -310,9 +310,9 @@ namespace Fennelia.MapGenerator.Internal
 
             var toArea = areas[toIndex];
             var toAreaNeighbor = toArea.neighbors[toAreaNeighborIndex];
-            if (toAreaNeighbor.RoadType == null || toAreaNeighbor.RoadType <= roadTypeType)
+            if (toAreaNeighbor.RoadType == null || toAreaNeighbor.RoadType <= roadType)
             {
-                toAreaNeighbor.RoadType = roadTypeType;
+                toAreaNeighbor.RoadType = roadType;
                 toAreaNeighbor.connectionDifficulty = difficulty;
                 toAreaNeighbor.guardTier = tier;
                 toArea.neighbors[toAreaNeighborIndex] = toAreaNeighbor;
@@ -533,14 +533,14 @@ namespace Fennelia.MapGenerator.Internal
         /// <summary>
         /// Fisher-Yates shuffle
         /// </summary>
-        public static void ShuffleArray<T>(NativeArray<T> array, Unity.Mathematics.Random pRandom) where T : unmanaged
+        public static void ShuffleArray<T>(NativeArray<T> array, Unity.Mathematics.Random random) where T : unmanaged
         {
             // Each slot swaps with a random slot from itself to the end, so every order is equally
             // likely.
             for (int i = 0; i < array.Length; i++)
             {
                 var item = array[i];
-                var index = pRandom.NextInt(i, array.Length);
+                var index = random.NextInt(i, array.Length);
                 array[i] = array[index];
                 array[index] = item;
             }

@@ -47,11 +47,11 @@ internal class RegionManager : IDisposable
 
 	public NativeList<RegionPortalSpawnPoint> portalSpawnPoints;
 
-	public RegionManager(byte size, uint seed, int areaSizeInTiles, MapGeneratorLayout pLayout, RegionRendererColors colors, NativeCollection8<int> gameMode)
+	public RegionManager(byte size, uint seed, int areaSizeInTiles, MapGeneratorLayout layout, RegionRendererColors colors, NativeCollection8<int> gameMode)
 	{
 		_areaSizeInTiles = areaSizeInTiles;
 		_colors = colors;
-		randomizePlayerPositions = pLayout.randomizePlayerPositions;
+		randomizePlayerPositions = layout.randomizePlayerPositions;
 		regions = new NativeList<Region>(Allocator.Persistent);
 		guards = new NativeList<RegionGuard>(Allocator.Persistent);
 		spawnPoints = new NativeList<RegionSpawnPoint>(Allocator.Persistent);
@@ -69,35 +69,35 @@ internal class RegionManager : IDisposable
 			random = new Unity.Mathematics.Random(seed == 0 ? 1u : seed)
 		};
 		this.gameMode = gameMode;
-		CreateNativeLayoutNodes(pLayout, size);
-		CreateNativeLayoutConnections(pLayout, size);
-		CreateNativePortals(pLayout, size);
+		CreateNativeLayoutNodes(layout, size);
+		CreateNativeLayoutConnections(layout, size);
+		CreateNativePortals(layout, size);
 	}
 
-	private void CreateNativeLayoutNodes(MapGeneratorLayout pLayout, byte pSize)
+	private void CreateNativeLayoutNodes(MapGeneratorLayout layout, byte size)
 	{
-		layoutNodes = new NativeArray<MapGeneratorLayoutNode>(pLayout.nodes.Length, Allocator.Persistent);
-		for (int i = 0; i < pLayout.nodes.Length; i++)
+		layoutNodes = new NativeArray<MapGeneratorLayoutNode>(layout.nodes.Length, Allocator.Persistent);
+		for (int i = 0; i < layout.nodes.Length; i++)
 		{
-			layoutNodes[i] = pLayout.nodes[i];
+			layoutNodes[i] = layout.nodes[i];
 		}
 	}
 
-	private void CreateNativeLayoutConnections(MapGeneratorLayout pLayout, byte pSize)
+	private void CreateNativeLayoutConnections(MapGeneratorLayout layout, byte size)
 	{
-		layoutConnections = new NativeArray<MapGeneratorLayoutConnection>(pLayout.connections.Length, Allocator.Persistent);
-		for (int i = 0; i < pLayout.connections.Length; i++)
+		layoutConnections = new NativeArray<MapGeneratorLayoutConnection>(layout.connections.Length, Allocator.Persistent);
+		for (int i = 0; i < layout.connections.Length; i++)
 		{
-			layoutConnections[i] = pLayout.connections[i];
+			layoutConnections[i] = layout.connections[i];
 		}
 	}
 
-	private void CreateNativePortals(MapGeneratorLayout pLayout, byte pSize)
+	private void CreateNativePortals(MapGeneratorLayout layout, byte size)
 	{
-		layoutPortals = new NativeArray<MapGeneratorLayoutPortal>(pLayout.portals.Length, Allocator.Persistent);
-		for (int i = 0; i < pLayout.portals.Length; i++)
+		layoutPortals = new NativeArray<MapGeneratorLayoutPortal>(layout.portals.Length, Allocator.Persistent);
+		for (int i = 0; i < layout.portals.Length; i++)
 		{
-			layoutPortals[i] = pLayout.portals[i];
+			layoutPortals[i] = layout.portals[i];
 		}
 	}
 

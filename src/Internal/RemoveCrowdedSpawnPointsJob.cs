@@ -84,8 +84,8 @@ internal struct RemoveCrowdedSpawnPointsJob : IJob
 		CreateAreaRandomInnerConnectionsJob.ShuffleArray(tempAreaList.AsArray(), translator.random);
 		while (tempAreaList.Length > 0)
 		{
-			RegionSpawnPoint regionSpawnPoint2 = tempAreaList[0];
-			selectedSpawnPoints.Add(in regionSpawnPoint2);
+			RegionSpawnPoint keptSpawnPoint = tempAreaList[0];
+			selectedSpawnPoints.Add(in keptSpawnPoint);
 			tempAreaList.RemoveAt(0);
 			int candidate = 0;
 			while (candidate < tempAreaList.Length)
@@ -93,7 +93,7 @@ internal struct RemoveCrowdedSpawnPointsJob : IJob
 				// This compares a squared distance against minDistance, so the setting acts as a
 				// squared radius here. For example, minDistance 4 drops points closer than 2
 				// units.
-				if (math.distancesq(tempAreaList[candidate].worldPosition, regionSpawnPoint2.worldPosition) < settings.minDistance)
+				if (math.distancesq(tempAreaList[candidate].worldPosition, keptSpawnPoint.worldPosition) < settings.minDistance)
 				{
 					tempAreaList.RemoveAt(candidate);
 				}
@@ -158,17 +158,17 @@ internal struct RemoveCrowdedSpawnPointsJob : IJob
 		// greedy, order-dependent thinning. The earlier shuffle and swap decide which point wins.
 		while (selectedSpawnPoints.Length > 0)
 		{
-			RegionSpawnPoint regionSpawnPoint2 = selectedSpawnPoints[0];
-			spawnPoints.Add(in regionSpawnPoint2);
+			RegionSpawnPoint keptSpawnPoint = selectedSpawnPoints[0];
+			spawnPoints.Add(in keptSpawnPoint);
 			selectedSpawnPoints.RemoveAt(0);
 			int k = 0;
 			while (k < selectedSpawnPoints.Length)
 			{
-				RegionSpawnPoint regionSpawnPoint3 = selectedSpawnPoints[k];
+				RegionSpawnPoint otherSpawnPoint = selectedSpawnPoints[k];
 				// This is also squared, matching the area pass, so both passes read minDistance
 				// the same way.
-				float distance = math.distancesq(regionSpawnPoint3.worldPosition, regionSpawnPoint2.worldPosition);
-				if (regionSpawnPoint3.region == regionSpawnPoint2.region && distance < settings.minDistance)
+				float distance = math.distancesq(otherSpawnPoint.worldPosition, keptSpawnPoint.worldPosition);
+				if (otherSpawnPoint.region == keptSpawnPoint.region && distance < settings.minDistance)
 				{
 					selectedSpawnPoints.RemoveAt(k);
 				}

@@ -74,16 +74,16 @@ namespace Fennelia.MapGenerator.Internal.Jobs {
             int dy = -math.abs(y1 - y0);
             int sx = x0 < x1 ? 1 : -1;
             int sy = y0 < y1 ? 1 : -1;
-            int erro = dx + dy;
+            int err = dx + dy;
             Plot(x0, y0, value);
             while (x0 != x1 || y0 != y1) {
-                int erro2 = 2 * erro;
-                if (erro2 >= dy) {
-                    erro += dy;
+                int err2 = 2 * err;
+                if (err2 >= dy) {
+                    err += dy;
                     x0 += sx;
                 }
-                if (erro2 <= dx) {
-                    erro += dx;
+                if (err2 <= dx) {
+                    err += dx;
                     y0 += sy;
                 }
                 Plot(x0, y0, value);
