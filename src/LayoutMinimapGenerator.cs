@@ -33,15 +33,15 @@ namespace Fennelia.MapGenerator {
 			// Draw order sets the stacking: connections first, then neutral nodes, then
 			// settlements, then players on top.
 			foreach(var x in layout.nodes.Where(x => !x.IsPlayer && !x.IsSettlements)) {
-				DrawNodes(x);
+				DrawNode(x);
 			}
 
 			foreach(var x in layout.nodes.Where(x => x.IsSettlements)) {
-				DrawNodes(x);
+				DrawNode(x);
 			}
 
 			foreach(var x in layout.nodes.Where(x => x.IsPlayer)) {
-				DrawNodes(x);
+				DrawNode(x);
 			}
 
 			CreateForeground();
@@ -112,7 +112,7 @@ namespace Fennelia.MapGenerator {
 			image.transform.localScale = new Vector3(scale, _settings.connectionScale, 1);
 		}
 
-		private void DrawNodes(MapGeneratorLayoutNode node) {
+		private void DrawNode(MapGeneratorLayoutNode node) {
 			var position = ConvertPosition(node.minPoint, node.maxPoint);
 			var nodeSprite = node.IsPlayer ? _settings.playerNodeSprite : node.IsSettlements ? _settings.settlementNodeSprite : _settings.neutralNodeSprite;
 			var nodeBorderSprite = node.IsPlayer ? _settings.playerNodeBorderSprite : node.IsSettlements ? _settings.settlementNodeBorderSprite : _settings.neutralNodeBorderSprite;
@@ -166,11 +166,11 @@ namespace Fennelia.MapGenerator {
 		/// 0.5*204.8 + 25.6 - 128 = 0.
 		/// </summary>
 		private float3 ConvertPosition(float2 minPoint, float2 maxPoint) {
-			var normalized = (1 - _settings.drawArea) * 0.5f;
+			var margin = (1 - _settings.drawArea) * 0.5f;
 			var center = math.lerp(minPoint, maxPoint, 0.5f);
 			var rect = _canvas.pixelRect;
-			var x = center.x * (rect.width * _settings.drawArea) + rect.width * normalized - rect.width * 0.5f;
-			var y = center.y * (rect.height * _settings.drawArea) + rect.height * normalized - rect.width * 0.5f;
+			var x = center.x * (rect.width * _settings.drawArea) + rect.width * margin - rect.width * 0.5f;
+			var y = center.y * (rect.height * _settings.drawArea) + rect.height * margin - rect.width * 0.5f;
 			return new float3(x, y, 0);
 		}
 

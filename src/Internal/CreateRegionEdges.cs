@@ -100,14 +100,14 @@ namespace Fennelia.MapGenerator.Internal
         /// connectionInfo is indexed in parallel with connections. Entries whose shouldSpawn is false
         /// are passed over.
         /// </summary>
-        private bool IsWideConnection(int regionIndex, int neighborRegionIndex)
+        private bool IsWideConnection(int regionId, int neighborRegionId)
         {
             for (int i = 0; i < connections.Length; i++)
             {
                 if (!connectionInfo[i].shouldSpawn) continue;
                 MapGeneratorLayoutConnection connection = connections[i];
-                if ((connection.nodeFrom == regionIndex && connection.nodeTo == neighborRegionIndex) ||
-                    (connection.nodeFrom == neighborRegionIndex && connection.nodeTo == regionIndex)) return connection.wide;
+                if ((connection.nodeFrom == regionId && connection.nodeTo == neighborRegionId) ||
+                    (connection.nodeFrom == neighborRegionId && connection.nodeTo == regionId)) return connection.wide;
             }
             return false;
         }

@@ -91,9 +91,9 @@ namespace Fennelia.MapGenerator.Internal
         /// Open points get a t between 0 and 1.5 times the setting. All other types get a t between
         /// 1 and 1.5 times the setting, so they sit closer to the centre.
         /// </summary>
-        public static float GetPullBack(Translator translator, RegionLocation spawnPoint, float spawnPointPullBack)
+        public static float GetPullBack(Translator translator, RegionLocation spawnPointType, float spawnPointPullBack)
         {
-            if (spawnPoint == RegionLocation.OutInTheOpen) return translator.random.NextFloat(0, 1.5f) * spawnPointPullBack;
+            if (spawnPointType == RegionLocation.OutInTheOpen) return translator.random.NextFloat(0, 1.5f) * spawnPointPullBack;
             return translator.random.NextFloat(1f, 1.5f) * spawnPointPullBack;
         }
 

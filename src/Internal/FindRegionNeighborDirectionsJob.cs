@@ -32,11 +32,11 @@ namespace Fennelia.MapGenerator.Internal
         {
             for (ushort i = 0; i < areas.Length; i++)
             {
-                CheckIfAreaIsCrowded(i);
+                FindRegionNeighborDirections(i);
             }
         }
         
-        private void CheckIfAreaIsCrowded(ushort areaIndex)
+        private void FindRegionNeighborDirections(ushort areaIndex)
         {
             RegionArea area = areas[areaIndex];
             if (area.region == 0) return;

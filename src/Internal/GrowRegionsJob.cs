@@ -43,7 +43,7 @@ internal struct GrowRegionsJob : IJob {
         // child to its parent.
         NativeArray<int2> pointsInLine = new(128, Allocator.Persistent);
         NativeList<GroupGrowthInfo> growthInfo = new(Allocator.Persistent);
-        NativeList<ushort> growLargeChildAreas = new(Allocator.Persistent);
+        NativeList<ushort> prospectLargePoints = new(Allocator.Persistent);
         NativeList<int> playerRegionsDoneGrowing = new(Allocator.Persistent);
 
         var childNodeInfo = CreateChildInfo(regionManager);
@@ -59,7 +59,7 @@ internal struct GrowRegionsJob : IJob {
             eligiblePoints = eligiblePoints,
             pointsInLine = pointsInLine,
             growthInfo = growthInfo,
-            prospectLargePoints = growLargeChildAreas,
+            prospectLargePoints = prospectLargePoints,
             playerRegionsDoneGrowing = playerRegionsDoneGrowing,
             settings = settings.growRegions,
             gameMode = regionManager.gameMode,
@@ -70,7 +70,7 @@ internal struct GrowRegionsJob : IJob {
         pointsInLine.Dispose();
         childNodeInfo.Dispose();
         growthInfo.Dispose();
-        growLargeChildAreas.Dispose();
+        prospectLargePoints.Dispose();
         playerRegionsDoneGrowing.Dispose();
 
         return "Grow regions";
@@ -590,7 +590,7 @@ internal struct GrowRegionsJob : IJob {
         var point = CoordinateUtils.IndexToPoint(indexToSpawnAt, translator.size.x).ToInt2();
         var worldPosition = translator.PointToWorld(point);
 
-        bool playerId = childNode.player != 0;
+        bool hasPlayer = childNode.player != 0;
 
         Region childRegion = new() {
             id = childNode.id,
@@ -598,8 +598,8 @@ internal struct GrowRegionsJob : IJob {
             worldOrigin = worldPosition,
             areas = areasForRegion,
             wantedAreaCount = (byte)(childInfo.fill * areas.Length),
-            player = playerId ? childNode.player : region.player,
-            isStartingRegion = playerId,
+            player = hasPlayer ? childNode.player : region.player,
+            isStartingRegion = hasPlayer,
             group = childNode.group,
             type = RegionManager.GetRegionType(childNode),
             largeCenterArea = childNode.largeCenterArea,

@@ -95,9 +95,9 @@ internal struct RegionRenderer : IJob
 		for (int i = 0; i < translator.cornerCount; i++)
 		{
 			float3 worldSpaceCorner = translator.GetWorldSpaceCorner(i);
-			float3 worldSpaceCorner2 = translator.GetWorldSpaceCorner((i + 1) % translator.cornerCount);
+			float3 nextWorldSpaceCorner = translator.GetWorldSpaceCorner((i + 1) % translator.cornerCount);
 			float3 cornerPosition = position + worldSpaceCorner;
-			float3 nextCornerPosition = position + worldSpaceCorner2;
+			float3 nextCornerPosition = position + nextWorldSpaceCorner;
 			// A lerp with t 1 returns the corner itself, so each triangle spans the centre to the
 			// full corner.
 			mesh.AddTriangle(position, normal, float4.zero, color, math.lerp(position, cornerPosition, 1f), normal, float4.zero, color, math.lerp(position, nextCornerPosition, 1f), normal, float4.zero, color);
@@ -199,9 +199,9 @@ internal struct RegionRenderer : IJob
 		mesh.DrawLineBetween(edge.worldPositionFrom, edge.worldPositionTo, GetLocationColor(edge.type), thickness, 0.01f);
 	}
 
-	private Color GetLocationColor(RegionLocation spawnPoint)
+	private Color GetLocationColor(RegionLocation location)
 	{
-		return spawnPoint switch
+		return location switch
 		{
 			RegionLocation.NearMapEdge => colors.mapEdge, 
 			RegionLocation.NearRegionEdge => colors.regionEdge, 

@@ -147,8 +147,8 @@ namespace Fennelia.MapGenerator.Internal {
             }
         }
 
-        private Color GetLocationColor(RegionLocation spawnPoint) {
-            switch (spawnPoint) {
+        private Color GetLocationColor(RegionLocation location) {
+            switch (location) {
                 default: return Color.magenta;
                 case RegionLocation.NearMapEdge: return colors.mapEdge;
                 case RegionLocation.NearRegionEdge: return colors.regionEdge;

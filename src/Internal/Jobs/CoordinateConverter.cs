@@ -21,14 +21,14 @@ namespace Fennelia.MapGenerator.Internal.Jobs {
             int2 decrement = new int2(1, 1);
 
             // calculate a multiplier to use to convert from world space to new map size
-            float3 fromWorldSize = toTranslator.PointToWorld(toTranslator.size - decrement);
-            float3 toWorldSize = fromTranslator.PointToWorld(fromTranslator.size - decrement);
-            _multiplier = fromWorldSize / toWorldSize;
+            float3 toWorldSize = toTranslator.PointToWorld(toTranslator.size - decrement);
+            float3 fromWorldSize = fromTranslator.PointToWorld(fromTranslator.size - decrement);
+            _multiplier = toWorldSize / fromWorldSize;
             // Height is never scaled.
             _multiplier.y = 1;
 
             // and also from the new size to world space
-            _invertedMultiplier = toWorldSize / fromWorldSize;
+            _invertedMultiplier = fromWorldSize / toWorldSize;
             _invertedMultiplier.y = 1;
         }
 
