@@ -183,11 +183,3 @@ namespace Unity.Collections
         }
     }
 }
-
-namespace Unity.Collections.LowLevel.Unsafe
-{
-    /// <summary>Only here so that the namespace exists; src/ uses nothing from it.</summary>
-    public static class UnsafeUtility
-    {
-    }
-}

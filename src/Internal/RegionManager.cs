@@ -4,7 +4,6 @@ using Fennelia.Grid;
 using Fennelia.MapGenerator.Utilities;
 using Unity.Burst;
 using Unity.Collections;
-using Unity.Collections.LowLevel.Unsafe;
 using Unity.Jobs;
 using Unity.Mathematics;
 using UnityEngine;
