@@ -5,8 +5,6 @@ using Unity.Collections;
 using Unity.Jobs;
 using Unity.Mathematics;
 
-using CoordinateUtils = Fennelia.Collections.CoordinateUtils;
-
 namespace Fennelia.MapGenerator.Internal {
 /// <summary>
 /// Grows every region one cell per pass, round-robin, and spawns child regions when a parent

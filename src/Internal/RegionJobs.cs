@@ -100,11 +100,8 @@ namespace Fennelia.MapGenerator.Internal
                         }
                     }
 
-                    if (currentInfo.group != 0)
-                    {
-                        // Mark the group as processed
-                        processedGroups.Add(currentInfo.group);
-                    }
+                    // Mark the group as processed
+                    processedGroups.Add(currentInfo.group);
                 }
             }
 
@@ -924,11 +921,8 @@ namespace Fennelia.MapGenerator.Internal
                         }
                     }
 
-                    if (currentInfo.group != 0)
-                    {
-                        // Mark the group as processed
-                        processedGroups.Add(currentInfo.group);
-                    }
+                    // Mark the group as processed
+                    processedGroups.Add(currentInfo.group);
                 }
             }
 
