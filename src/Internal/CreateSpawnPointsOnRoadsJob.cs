@@ -19,25 +19,21 @@ namespace Fennelia.MapGenerator.Internal
 
         // in
         private Translator translator;
-        private NativeArray<int2> lineResults;
         private CreateSpawnPointsOnRoadsSettings settings;
         
         public static string Schedule(RegionManager regionManager, MapGeneratorSettings settings)
         {
-            NativeArray<int2> lineResults = new NativeArray<int2>(32, Allocator.TempJob);
             CreateSpawnPointsOnRoadsJob job = new CreateSpawnPointsOnRoadsJob()
             {
                 regions = regionManager.regions,
                 areas = regionManager.areas,
                 spawnPoints = regionManager.spawnPoints,
                 translator = regionManager.translator,
-                lineResults = lineResults,
                 settings = settings.createSpawnPointsOnRoads
             };
             JobHandle handle = job.Schedule();
             
             handle.Complete();
-            lineResults.Dispose();
             return "Create spawn points on roads";
         }
 
